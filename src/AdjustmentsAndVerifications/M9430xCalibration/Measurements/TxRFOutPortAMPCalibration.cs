@@ -1,0 +1,71 @@
+using System.ComponentModel;
+using System.Windows.Forms;
+using Agilent.TMFramework.Measurements;
+using Agilent.TMFramework.Measurements.Configurations;
+using Agilent.Etms.MeasurementDrivers.Interfaces;
+using Agilent.Drivers.Sipm.InstrumentIOInterfaces;
+using Agilent.Apa.OpenAutomation.Modular.Agilent_E9402.Switches;
+using Agilent.TMFramework.DsdBuilderFramework;
+using Agilent.Etms.Drivers.Interfaces;
+using Agilent.Etms.MeasurementDrivers;
+using static Agilent.Apa.MfgTools.MfgUtils.LoggingUtils;
+using Agilent.Apa.MfgTools.MfgUtils;
+using Agilent.Apa.MfgTools.MfgUtils.Limits;
+using Agilent.Apa.Modular;
+using static Agilent.Apa.OpenAutomation.Modular.Agilent_E9402.Switches.M9046;
+using Agilent.CalTest.ModuleCommon;
+using E9393BaseDriver = Agilent.Drivers.Sipm.InstrumentIOInterfaces.Agilent_E9393.Agilent_E9393SignalGenerator;
+
+namespace Agilent.CalTest.M9430xCalibration.Measurements
+{
+    [CalTestAlgorithm(133, "Tx RF OUT AMP Port Calibration")]
+    [DesignerCategory("Code")]
+    public class TxRFOutPortAMPCalibration : TxPortCalibrationBaseCannon2p0
+    {
+        public TxRFOutPortAMPCalibration(IContainer container) : base(container)
+        {
+        }
+
+        public TxRFOutPortAMPCalibration() : base()
+        {
+        }
+
+        protected override void UserAssemble()
+        {
+            base.UserAssemble();
+        }
+
+        protected override void UserSetup()
+        {
+            base.UserSetup();
+            
+            int boardHwRev = Dut.BoardHwRev(IQBoardType.IqBoard_9093);
+            if (boardHwRev == 11 || boardHwRev == 12)
+            {
+            }
+            else if (boardHwRev == 21 || boardHwRev == 22)
+            {
+                this.mPowerSensor.Reset();
+                //Set Power Meter to Channel B for cal factor corrections
+                ((PowerSensorWithEPM)this.mPowerSensor).Channel = PwrMtrChannel.B;
+
+                this.mPowerSensor.ReadingsPerSecond = 5;
+                this.mPowerSensor.SetAveragingToAuto();
+                this.mPowerSensor.ReadingsPerSecond = -1;
+                this.mPowerSensor.Resolution = 3;
+            }
+        }
+
+        protected override void UserCleanup()
+        {
+            base.UserCleanup();
+        }
+
+        public override PrimaryOutcome UserRun(params object[] vars)
+        {
+            vars = new object[] { "HD1_AMP" };
+            base.UserRun(vars);
+            return this.Status;
+        }
+    }
+}
