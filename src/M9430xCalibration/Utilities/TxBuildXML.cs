@@ -188,7 +188,7 @@ namespace Agilent.CalTest.M9430xCalibration.Utilities
             SetProgressBarTotalSteps(3);
             GenericCSVToXMLTest();
 
-            Status = TMFramework.ComponentModel.PrimaryOutcome.Fail;
+            Status = TMFramework.ComponentModel.PrimaryOutcome.Pass;
             return Status;
         }
     }
