@@ -62,20 +62,24 @@ namespace M9430xCalibration.Tests
             }
         }
 
-        [Fact]
-        public void RxTCDataGatheringAlignMeasuresEveryGainStateAtTheFrequenciesOfTheBoardRelease()
+        [Theory]
+        [InlineData(11, new[] { "800", "2000", "4000", "5900" })]
+        [InlineData(2, new[] { "1000", "2400", "4500" })]
+        public void RxTCDataGatheringAlignMeasuresEveryGainStateAtTheFrequenciesOfTheBoardRelease(int boardRevision, string[] frequencies)
         {
             using (Bench bench = new Bench())
             {
                 Assert.Equal(PrimaryOutcome.Passed, bench.Run(0));
+                bench.Dut.BoardRevisions[137] = boardRevision;
                 bench.InternalAnalyzer.Offset_dB = frequency => frequency / 1000;
 
                 bench.Run(203);
 
                 string[] lines = File.ReadAllLines(Directory.GetFiles(bench.Directory, "RXLoopbackTCData_*.csv").Single());
                 Assert.Equal(2 + 38, lines[0].Split(',').Length);
-                Assert.Equal(new[] { "800", "2000", "4000", "5900" }, lines.Skip(1).Select(line => line.Split(',')[1]));
-                Assert.All(lines[3].Split(',').Skip(2), value => Assert.Equal("-1.0000", value));
+                Assert.Equal(frequencies, lines.Skip(1).Select(line => line.Split(',')[1]));
+                string expected = (-5 + double.Parse(frequencies[1]) / 1000).ToString("F4");
+                Assert.All(lines[2].Split(',').Skip(2), value => Assert.Equal(expected, value));
             }
         }
 

@@ -27,6 +27,11 @@ namespace Agilent.Etms.MeasurementDrivers
         private const string UndefinedHeader = "-113,\"Undefined header\"";
 
         /// <summary>
+        /// Size that an array never written or sized reads with (all zeros).
+        /// </summary>
+        private const int DefaultCalArraySize = 1;
+
+        /// <summary>
         /// Commands the modules send that the simulation accepts and that change nothing in it.
         /// </summary>
         private static readonly string[] AcceptedCommands =
@@ -71,11 +76,6 @@ namespace Agilent.Etms.MeasurementDrivers
         /// Alignment pieces that fail when they run, as on a faulty instrument.
         /// </summary>
         public List<string> FailingAlignmentPieces { get; } = new List<string>();
-
-        /// <summary>
-        /// Size that an array never written or sized reads with (all zeros).
-        /// </summary>
-        public int DefaultCalArraySize { get; set; } = 1;
 
         public int RfioHwRev { get; set; } = 1;
 
