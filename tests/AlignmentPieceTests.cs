@@ -4,53 +4,36 @@ using Xunit;
 
 namespace M9430xCalibration.Tests
 {
+    /// <summary>
+    /// RunMiscAlignements (40) and ExecuteReceiverAlignments (80): two alignment pieces, each stored.
+    /// </summary>
     public class AlignmentPieceTests
     {
-        [Fact]
-        public void RunMiscAlignementsRunsAndStoresBothPieces()
+        [Theory]
+        [InlineData(40, "7041", "7061")]
+        [InlineData(80, "6082", "6101")]
+        public void RunsAndStoresBothPieces(int operation, string firstCalFile, string secondCalFile)
         {
             using (Bench bench = new Bench())
             {
-                Assert.Equal(PrimaryOutcome.Passed, bench.Run(40));
-                Assert.True(Stored(bench, "7041"));
-                Assert.True(Stored(bench, "7061"));
+                Assert.Equal(PrimaryOutcome.Passed, bench.Run(operation));
+                Assert.True(Stored(bench, firstCalFile));
+                Assert.True(Stored(bench, secondCalFile));
             }
         }
 
-        [Fact]
-        public void RunMiscAlignementsStopsAtAFailingPiece()
+        [Theory]
+        [InlineData(40, "CModeVoltageCal", "7041", "7061")]
+        [InlineData(80, "StepCal", "6082", "6101")]
+        public void StopsAtAFailingPiece(int operation, string firstPiece, string firstCalFile, string secondCalFile)
         {
             using (Bench bench = new Bench())
             {
-                bench.Dut.FailingAlignmentPieces.Add("CModeVoltageCal");
+                bench.Dut.FailingAlignmentPieces.Add(firstPiece);
 
-                Assert.Equal(PrimaryOutcome.Failed, bench.Run(40));
-                Assert.False(Stored(bench, "7041"));
-                Assert.False(Stored(bench, "7061"));
-            }
-        }
-
-        [Fact]
-        public void ExecuteReceiverAlignmentsRunsAndStoresBothPieces()
-        {
-            using (Bench bench = new Bench())
-            {
-                Assert.Equal(PrimaryOutcome.Passed, bench.Run(80));
-                Assert.True(Stored(bench, "6082"));
-                Assert.True(Stored(bench, "6101"));
-            }
-        }
-
-        [Fact]
-        public void ExecuteReceiverAlignmentsStopsAtAFailingPiece()
-        {
-            using (Bench bench = new Bench())
-            {
-                bench.Dut.FailingAlignmentPieces.Add("StepCal");
-
-                Assert.Equal(PrimaryOutcome.Failed, bench.Run(80));
-                Assert.False(Stored(bench, "6082"));
-                Assert.False(Stored(bench, "6101"));
+                Assert.Equal(PrimaryOutcome.Failed, bench.Run(operation));
+                Assert.False(Stored(bench, firstCalFile));
+                Assert.False(Stored(bench, secondCalFile));
             }
         }
 
