@@ -99,7 +99,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
             Status = PrimaryOutcome.Passed;
             SetProgressBarTotalSteps(mFrequencies.Count);
             List<string> lines = new List<string>() { "Frequency (MHz),Power (dBm),Source Temp (C),RFIO Temp (C)" };
-            LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Verbose, "Path\tFrequency(MHz)\tPower(dBm)\tSource Temp\tRFIO Temp");
+            LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Verbose, path + ": " + lines[0]);
 
             foreach (double frequency in mFrequencies)
             {
@@ -119,7 +119,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                 double rfioTemp = Dut.ReadAbus("Source_TEMP_RFIO", 1, 1.0, 0.0);
 
                 lines.Add(frequency + "," + power.ToString("F4") + "," + sourceTemp.ToString("F2") + "," + rfioTemp.ToString("F2"));
-                LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Verbose, path + "\t" + frequency + "\t" + power.ToString("F4") + "\t" + sourceTemp.ToString("F2") + "\t" + rfioTemp.ToString("F2"));
+                LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Verbose, path + ": " + lines[lines.Count - 1]);
                 IncrementProgress();
             }
 
