@@ -71,7 +71,7 @@ namespace Agilent.TMFramework.ComponentModel
 
         public void AddValue(TmrMeasurementModule module, string name, double value, string units)
         {
-            mResultValues.Add(name + "=" + value + " " + units);
+            AddValue(module, name, value, new UnitsAttribute(units));
         }
 
         public void Publish(TmrMeasurementModule module)
