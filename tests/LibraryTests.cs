@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -58,8 +59,18 @@ namespace M9430xCalibration.Tests
                 RXAlignDatapoint datapoint = M9430xUtils.ReadXmlList<RXAlignDatapoint>(file).Single();
                 Assert.Equal("CALIBRATE;32*;dBm;-3;-7.25", string.Join(";", datapoint.ConditionString(), datapoint.ResultUnits, datapoint.UpperLimit, datapoint.LowerLimit));
 
-                M9430xUtils.WriteXmlList(file, new List<RXAlignCalPoint> { new RXAlignCalPoint(1, 4500.5, -4.123456) });
-                RXAlignCalPoint point = M9430xUtils.ReadXmlList<RXAlignCalPoint>(file).Single();
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                RXAlignCalPoint point;
+                try
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a decimal comma
+                    M9430xUtils.WriteXmlList(file, new List<RXAlignCalPoint> { new RXAlignCalPoint(1, 4500.5, -4.123456) });
+                    point = M9430xUtils.ReadXmlList<RXAlignCalPoint>(file).Single();
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
                 Assert.Equal("1;4500.5;-4.1235", string.Join(";", point.HWBand, point.Freq_MHz, point.CalValue));
 
                 M9430xUtils.WriteXmlList(file, new List<RXAlignCalcTerm> { new RXAlignCalcTerm { Sign = "-", State = "32*" } });

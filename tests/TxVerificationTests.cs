@@ -28,12 +28,7 @@ namespace M9430xCalibration.Tests
         {
             using (Bench bench = new Bench())
             {
-                const int columns = 184;
-                WriteArray(bench, "Source_SRC_FREQUENCY_INDEX", 3, columns, (row, column) => row == 2 && column == 178 ? 1000 : row == 2 && column == 179 ? 2000 : 0);
-                WriteArray(bench, "Source_BYPASS_PATH_THRESHOLD", 1, columns, (row, column) => -60);
-                foreach (string array in new[] { "BYPASS_PATH_CORRECTION", "ATTEN_PATH_CORRECTION", "ATT1_BYPASS_PATH", "ATT2_BYPASS_PATH", "ATT1_ATTEN_PATH", "ATT2_ATTEN_PATH" })
-                    WriteArray(bench, "Source_" + array, 86, columns, (row, column) => 3);
-                bench.Dut.RefreshCals();
+                WriteTxAccuracyArrays(bench, 184);
                 bench.SpectrumAnalyzer.Offset_dB = frequency => -frequency / 1000;
 
                 Assert.Equal(PrimaryOutcome.Passed, bench.Run(20));
@@ -43,6 +38,53 @@ namespace M9430xCalibration.Tests
                 Assert.Equal(18, lines[0].Split(',').Length);
                 Assert.Equal(new[] { "1000", "2000" }, lines.Skip(1).Select(line => line.Split(',')[0]));
                 Assert.All(lines[2].Split(',').Skip(1).Take(16), error => Assert.Equal("0", error));
+            }
+        }
+
+        [Fact]
+        public void TxAccuracyFailsAPointOutsideItsLimitsAndMeasuresOnlyTheChosenRange()
+        {
+            using (Bench bench = new Bench())
+            {
+                WriteTxAccuracyArrays(bench, 184);
+                // the unit's level is 1 dB high below -60 dBm
+                bench.SpectrumAnalyzer.Offset_dB = frequency => bench.Dut.Source.Amplitude_dBm < -60 ? 1 : 0;
+
+                Assert.Equal(PrimaryOutcome.Failed, bench.Run(20, "FullCalibration=false", "StartFreq_MHz=1500", "StopFreq_MHz=2500"));
+
+                Assert.Equal(new[] { "Freq(MHz)", "2000" }, File.ReadAllLines(bench.Csv("B2TxPowerAcc.csv")).Select(line => line.Split(',')[0]));
+                Assert.Contains("STATUS TxAlignAcc;2000MHz;-60dBm; Datum=0; UL=0.3; LL=-0.3; Passed", bench.Output);
+                Assert.Contains("STATUS TxAlignAcc;2000MHz;-61dBm; Datum=1; UL=0.3; LL=-0.3; Failed", bench.Output);
+            }
+        }
+
+        [Fact]
+        public void TxAccuracyEndsInErrorAndLogsTheCauseWhenTheMeasurementThrows()
+        {
+            using (Bench bench = new Bench())
+            {
+                // no bypass threshold for the second frequency
+                WriteTxAccuracyArrays(bench, 179);
+
+                Assert.Equal(PrimaryOutcome.Error, bench.Run(20));
+                Assert.Contains("ERROR in TxAccuracy: Index was out of range", bench.Output);
+            }
+        }
+
+        [Theory]
+        [InlineData(15, "B2TrueFrequency.csv")]
+        [InlineData(20, "B2TxPowerAcc.csv")]
+        [InlineData(26, "C2p0TxLevelAcc.csv")]
+        public void AVerificationFailsWhenItCannotWriteItsResultFile(int operation, string resultFile)
+        {
+            using (Bench bench = new Bench())
+            {
+                WriteTxAccuracyArrays(bench, 184);
+                WriteRfResponse(bench, 0.1, 0.1, 0.1);
+                Directory.CreateDirectory(bench.Csv(resultFile));
+
+                Assert.Equal(PrimaryOutcome.Failed, operation == 26 ? RunLevelAccuracy(bench) : bench.Run(operation));
+                Assert.Contains("Problem when writing to CSV file.", bench.Output);
             }
         }
 
@@ -117,6 +159,20 @@ namespace M9430xCalibration.Tests
         {
             File.WriteAllLines(bench.Csv("C2p0TxRfResponse.csv"),
                 new[] { "Freq(MHz),-20 dBm" }.Concat(errors.Select((error, step) => (1100 + 30 * step) + "," + error)));
+        }
+
+        /// <summary>
+        /// The DUT arrays that TxAccuracy reads: 1000 and 2000 MHz from column 178, a bypass threshold of
+        /// -60 dBm in each of the given columns.
+        /// </summary>
+        private static void WriteTxAccuracyArrays(Bench bench, int thresholdColumns)
+        {
+            const int columns = 184;
+            WriteArray(bench, "Source_SRC_FREQUENCY_INDEX", 3, columns, (row, column) => row == 2 && column == 178 ? 1000 : row == 2 && column == 179 ? 2000 : 0);
+            WriteArray(bench, "Source_BYPASS_PATH_THRESHOLD", 1, thresholdColumns, (row, column) => -60);
+            foreach (string array in new[] { "BYPASS_PATH_CORRECTION", "ATTEN_PATH_CORRECTION", "ATT1_BYPASS_PATH", "ATT2_BYPASS_PATH", "ATT1_ATTEN_PATH", "ATT2_ATTEN_PATH" })
+                WriteArray(bench, "Source_" + array, 86, columns, (row, column) => 3);
+            bench.Dut.RefreshCals();
         }
 
         private static void WriteArray(Bench bench, string name, int rows, int columns, System.Func<int, int, double> value)

@@ -80,7 +80,7 @@ namespace Agilent.CalTest.M9430xCalibration
             }
 
             HWBand = Int32.Parse(reader.ReadElementString("HWBand"));
-            Freq_MHz = Double.Parse(reader.ReadElementString("Freq"));
+            Freq_MHz = Double.Parse(reader.ReadElementString("Freq"), CultureInfo.InvariantCulture);
             CalValue = Double.Parse(reader.ReadElementString("CalValue"));
 
             reader.ReadEndElement();

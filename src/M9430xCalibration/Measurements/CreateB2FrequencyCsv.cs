@@ -122,6 +122,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                 catch
                 {
                     LoggingUtils.WriteTextBasedOnVerbosity((LogVerbosityEnum.SeriousError), "Problem when writing to CSV file.  Make sure it is accessible");
+                    success = false;
                 }
             }
             catch

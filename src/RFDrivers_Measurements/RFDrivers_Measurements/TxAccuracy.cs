@@ -243,7 +243,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                     {
                     int band = (int)mFreqIndexArray[1][i];
 
-                    if (band == mFreqIndexArray[1][i + 3])
+                    if (band == mFreqIndexArray[1][i + 3] && (mFullCalibration || (mFreqIndexArray[2][i] >= mStartFreq_Mhz && mFreqIndexArray[2][i] <= mStopFreq_Mhz)))
                         {
                         mSource.Frequency_MHz = mFreqIndexArray[2][i];
                         mAnalyzer.Frequency_MHz = mFreqIndexArray[2][i];
@@ -345,6 +345,10 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                                     }
                                 }
 
+                            bool pointPass = MiscUtils.CheckLimits( value, lowerLimit, upperLimit );
+                            StatusService.UpdateConditionStatus( this, resultName, value, upperLimit, lowerLimit, pointPass ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed );
+                            Pass = Pass && pointPass;
+
                             PauseService.Check( this );
                             }
 
@@ -359,10 +363,12 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                 catch
                     {
                     LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Error, "Problem when writing to CSV file.  Make sure it is accessible");
+                    Pass = false;
                     }
                 }
-            catch
+            catch (Exception ex)
                 {
+                LoggingUtils.logErrorMessage( "TxAccuracy", ex.Message );
                 Status = PrimaryOutcome.Error;
                 Pass = false;
                 }
@@ -371,7 +377,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                 {
                 Status = PrimaryOutcome.Pass;
                 }
-            else
+            else if (Status != PrimaryOutcome.Error)
                 Status = PrimaryOutcome.Failed;
 
             return Status;

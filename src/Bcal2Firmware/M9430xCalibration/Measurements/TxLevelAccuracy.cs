@@ -362,6 +362,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                 catch
                 {
                    LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Error, "Problem when writing to CSV file.  Make sure it is accessible");
+                   testPassed = false;
                 }
             }
             catch
