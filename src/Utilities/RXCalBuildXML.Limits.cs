@@ -1,8 +1,7 @@
 using Agilent.Apa.MfgTools.MfgUtils;
 using Agilent.SAFaultDetectives.TestLib;
-using Agilent.CalTest.M9430xCalibration.Utilities;
 
-namespace Agilent.CalTest.M9430xCalibrationMetas.Utilities
+namespace Agilent.CalTest.M9430xCalibration.Utilities
     {
     public partial class RXCalBuildXML
         {

@@ -9,8 +9,6 @@ using Agilent.TMDeveloper.ComponentModel.Common;
 using Agilent.CalTest.M9430xCalibration;
 using Agilent.CalTest.ModuleCommon;
 using Agilent.CalTest.ModuleCommon.Instruments;
-using Agilent.CalTest.M9430xCalibrationMetas;
-using Agilent.CalTest.M9430xCalibrationMetas.Utilities;
 
 using Agilent.Apa.MfgTools.MfgUtils;
 using Agilent.SAFaultDetectives.TestLib;
@@ -19,7 +17,7 @@ using System.IO;
 using System.Globalization;
 using System.Xml.Serialization;
 
-namespace Agilent.CalTest.M9430xCalibrationMetas.Utilities
+namespace Agilent.CalTest.M9430xCalibration.Utilities
     {
     [DesignerCategory( "Code" )]
     [CalTestAlgorithmAttribute( 1, "Build receiver Calibration driving data XML files", default( OperationTypeEnum ), default( OperationRecoverTypeEnum ) )]
@@ -174,103 +172,103 @@ namespace Agilent.CalTest.M9430xCalibrationMetas.Utilities
 
         private void WriteDatapointXML()
             {
-            string genFilePath = ConfigurationService.WorkingDirectory + "\\csv\\";
-            string genFileName = "B2RXCalDatapoints.xml";
-            string genieCSVName = "B2RXCalDatapoints.csv";
+            string CSVFileLoc = ConfigurationService.WorkingDirectory + "\\csv\\";
+            string xmlFileName = "B2RXCalDatapoints.xml";
+            string csvFileName = "B2RXCalDatapoints.csv";
 
-            List<string> genSubTests = new List<string>();
-            genSubTests.Add("Measurement");
-            genSubTests.Add("FE Gain State");
-            genSubTests.Add("FD Amplitude");
-            genSubTests.Add("HD Amplitude");
-            genSubTests.Add("Upper Limit");
-            genSubTests.Add("Lower Limit");
-            genSubTests.Add("Units");
+            List<string> fields = new List<string>();
+            fields.Add("Measurement");
+            fields.Add("FE Gain State");
+            fields.Add("FD Amplitude");
+            fields.Add("HD Amplitude");
+            fields.Add("Upper Limit");
+            fields.Add("Lower Limit");
+            fields.Add("Units");
 
-            M9430xUtils.GenericCSVListToXML(genFilePath + genieCSVName, genFilePath + genFileName, genSubTests);
+            M9430xUtils.GenericCSVListToXML(CSVFileLoc + csvFileName, CSVFileLoc + xmlFileName, fields);
 
-            List<Dictionary<string, string>> genieDatapoints = M9430xUtils.ReadGenericXMLDatapoints(genFilePath + genFileName);
+            List<Dictionary<string, string>> datapoints = M9430xUtils.ReadGenericXMLDatapoints(CSVFileLoc + xmlFileName);
             }
 
         private void WriteCalFileIDXML()
             {
-            string genFilePath = ConfigurationService.WorkingDirectory + "\\csv\\";
-            string genFileName = "B2RXPortCalCalFileIDs.xml";
-            string genieCSVName = "B2RXPortCalCalFileIDs.csv";
+            string CSVFileLoc = ConfigurationService.WorkingDirectory + "\\csv\\";
+            string xmlFileName = "B2RXPortCalCalFileIDs.xml";
+            string csvFileName = "B2RXPortCalCalFileIDs.csv";
 
-            List<string> genSubTests = new List<string>();
-            genSubTests.Add("FE Gain State");
-            genSubTests.Add("FD1");
-            genSubTests.Add("FD2");
-            genSubTests.Add("HD1");
-            genSubTests.Add("HD2");
-            genSubTests.Add("FD3");
-            genSubTests.Add("FD4");
+            List<string> fields = new List<string>();
+            fields.Add("FE Gain State");
+            fields.Add("FD1");
+            fields.Add("FD2");
+            fields.Add("HD1");
+            fields.Add("HD2");
+            fields.Add("FD3");
+            fields.Add("FD4");
 
-            M9430xUtils.GenericCSVListToXML(genFilePath + genieCSVName, genFilePath + genFileName, genSubTests);
+            M9430xUtils.GenericCSVListToXML(CSVFileLoc + csvFileName, CSVFileLoc + xmlFileName, fields);
 
-            List<Dictionary<string, string>> genieDatapoints = M9430xUtils.ReadGenericXMLDatapoints(genFilePath + genFileName);
+            List<Dictionary<string, string>> datapoints = M9430xUtils.ReadGenericXMLDatapoints(CSVFileLoc + xmlFileName);
             }
 
         private void WriteIfCalXML()
             {
-            string genFilePath = ConfigurationService.WorkingDirectory + "\\csv\\";
+            string CSVFileLoc = ConfigurationService.WorkingDirectory + "\\csv\\";
 
-            string genncDatapoints = genFilePath + "B2p2RxIfSlopeCalDatapoints.xml";
-            string genncFreqPoints = genFilePath + "B2p2RxIfSlopeCalFreqIndex.xml";
+            string datapointsXML = CSVFileLoc + "B2p2RxIfSlopeCalDatapoints.xml";
+            string freqPointsXML = CSVFileLoc + "B2p2RxIfSlopeCalFreqIndex.xml";
 
-            string genieDatapointsCSVName = genFilePath + "B2p2RxIfSlopeCalDatapoints.csv";
-            string genieFreqPointsCSVName = genFilePath + "B2p2RxIfSlopeCalFreqIndex.csv";
+            string datapointsCSV = CSVFileLoc + "B2p2RxIfSlopeCalDatapoints.csv";
+            string freqPointsCSV = CSVFileLoc + "B2p2RxIfSlopeCalFreqIndex.csv";
 
-            List<string> genSubTests = new List<string>();
-            genSubTests.Add("Measurement");
-            genSubTests.Add("Port");
-            genSubTests.Add("IF Path");
-            genSubTests.Add("IF Offset");
+            List<string> fields = new List<string>();
+            fields.Add("Measurement");
+            fields.Add("Port");
+            fields.Add("IF Path");
+            fields.Add("IF Offset");
 
-            List<string> freqSubTests = new List<string>();
-            freqSubTests.Add("Freq");
-            freqSubTests.Add("B40M");
-            freqSubTests.Add("B80M");
-            freqSubTests.Add("B160M");
-            freqSubTests.Add("B40MB8");
-            freqSubTests.Add("B80MB8");
-            freqSubTests.Add("B160MB8");
-            freqSubTests.Add("B40M Order");
-            freqSubTests.Add("B80M Order");
-            freqSubTests.Add("B160M Order");
-            freqSubTests.Add("D80");
-            freqSubTests.Add("Band Lock");
-            freqSubTests.Add("KT Band");
-            freqSubTests.Add("Ampl");
-            freqSubTests.Add("Lower Limit");
-            freqSubTests.Add("Upper Limit");
+            List<string> freqFields = new List<string>();
+            freqFields.Add("Freq");
+            freqFields.Add("B40M");
+            freqFields.Add("B80M");
+            freqFields.Add("B160M");
+            freqFields.Add("B40MB8");
+            freqFields.Add("B80MB8");
+            freqFields.Add("B160MB8");
+            freqFields.Add("B40M Order");
+            freqFields.Add("B80M Order");
+            freqFields.Add("B160M Order");
+            freqFields.Add("D80");
+            freqFields.Add("Band Lock");
+            freqFields.Add("KT Band");
+            freqFields.Add("Ampl");
+            freqFields.Add("Lower Limit");
+            freqFields.Add("Upper Limit");
 
-            M9430xUtils.GenericCSVListToXML(genieDatapointsCSVName, genncDatapoints, genSubTests);
+            M9430xUtils.GenericCSVListToXML(datapointsCSV, datapointsXML, fields);
 
-            List<Dictionary<string, string>> datapoints = M9430xUtils.ReadGenericXMLDatapoints(genncDatapoints);
+            List<Dictionary<string, string>> datapoints = M9430xUtils.ReadGenericXMLDatapoints(datapointsXML);
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Detailed, "Number of Rx IF Slope Cal Datapoints read: " + datapoints.Count.ToString());
 
-            M9430xUtils.GenericCSVListToXML(genieFreqPointsCSVName, genncFreqPoints, freqSubTests);
+            M9430xUtils.GenericCSVListToXML(freqPointsCSV, freqPointsXML, freqFields);
 
-            List<Dictionary<string, string>> freqPoints = M9430xUtils.ReadGenericXMLDatapoints(genncFreqPoints);
+            List<Dictionary<string, string>> freqPoints = M9430xUtils.ReadGenericXMLDatapoints(freqPointsXML);
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Detailed, "Number of Rx IF Slope Cal Freqs read: " + freqPoints.Count.ToString());
             }
 
         private void GenericCSVToXMLTest()
             {
-            string genFileName = "generic_csv.csv";
-            string genFileName_0 = "generic_xml.xml";
+            string genericFileName = "generic_csv.csv";
+            string xmlSaveFileName = "generic_xml.xml";
 
-            List<string> genSubTests = new List<string>();
-            genSubTests.Add("FE Gain State");
-            genSubTests.Add("Factory Alignment ID");
-            genSubTests.Add("User Full Alignment ID");
-            genSubTests.Add("User Fast Alignment ID");
+            List<string> fields = new List<string>();
+            fields.Add("FE Gain State");
+            fields.Add("Factory Alignment ID");
+            fields.Add("User Full Alignment ID");
+            fields.Add("User Fast Alignment ID");
 
-            M9430xUtils.GenericCSVListToXML(genFileName, genFileName_0, genSubTests);
+            M9430xUtils.GenericCSVListToXML(genericFileName, xmlSaveFileName, fields);
 
-            List<Dictionary<string, string>> genSubTestsList = M9430xUtils.ReadGenericXMLDatapoints(genFileName_0);
+            List<Dictionary<string, string>> readCal = M9430xUtils.ReadGenericXMLDatapoints(xmlSaveFileName);
             }
 
         public override PrimaryOutcome UserRun( object[] vars )
