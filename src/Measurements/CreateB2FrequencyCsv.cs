@@ -38,7 +38,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         {
             base.UserSetup();
 
-            ((IInstrument)this.Dut).Reset();
+            this.Dut.Reset();
             this.Dut.Source.RFState = true; // turn on B2                             
         }
         protected override void UserCleanup()

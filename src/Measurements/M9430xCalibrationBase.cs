@@ -68,8 +68,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         Object[] customAttributes = GetType().GetCustomAttributes(typeof(CalTestAlgorithmAttribute), true);
             if (customAttributes.Length > 0)
             {
-                CalTestAlgorithmAttribute CalTestAttribute = (CalTestAlgorithmAttribute)customAttributes[0];
-                mCalTestAttribute = CalTestAttribute;
+                mCalTestAttribute = (CalTestAlgorithmAttribute)customAttributes[0];
             }
         }
 
@@ -82,8 +81,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         Object[] customAttributes = GetType().GetCustomAttributes(typeof(CalTestAlgorithmAttribute), true);
             if (customAttributes.Length > 0)
             {
-                CalTestAlgorithmAttribute CalTestAttribute = (CalTestAlgorithmAttribute)customAttributes[0];
-                mCalTestAttribute = CalTestAttribute;
+                mCalTestAttribute = (CalTestAlgorithmAttribute)customAttributes[0];
             }
         }
 

@@ -202,21 +202,20 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
             double mGain;
             int mBandNumber;
 
-            string mMessage = string.Format("FEGain(String);Band(Int);Freq(double);FileID(dobule)");
-            LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, mMessage);
+            LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, "FEGain(String);Band(Int);Freq(double);FileID(dobule)");
 
             for (int i = 0; i < FEGains.Count; i++)
             {
                 for (int j = 0; j*3+2 <= FreqPointNum; j++)
                 {
-                    Dut.WriteDevice(string.Format("SERV:CAL? {0},{1}",FileIDs[i].ToString(),(j*3)));
+                    Dut.WriteDevice(string.Format("SERV:CAL? {0},{1}",FileIDs[i],(j*3)));
                     mBandNumber = (int)Convert.ToDouble(Dut.ReadDevice());
 
-                    Dut.WriteDevice(string.Format("SERV:CAL? {0},{1}",FileIDs[i].ToString(),(j*3+1)));
+                    Dut.WriteDevice(string.Format("SERV:CAL? {0},{1}",FileIDs[i],(j*3+1)));
                     
                     lo2Frequency = Convert.ToDouble(Dut.ReadDevice()) / 1.0e6; //Hz to MHz
 
-                    Dut.WriteDevice(string.Format("SERV:CAL? {0},{1}",FileIDs[i].ToString(),(j*3+2)));
+                    Dut.WriteDevice(string.Format("SERV:CAL? {0},{1}",FileIDs[i],(j*3+2)));
                     
                     mGain = Convert.ToDouble(Dut.ReadDevice());
 
@@ -266,8 +265,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                         }
                     }
                     
-                    string cMessage =string.Format( "FEGain(String);Band(Int);Freq(double);FileID(dobule)");
-                    cMessage = string.Format("{0};{1};{2:F1};{3}", FEGains[i], mBandNumber,lo2Frequency,FileIDs[i]);
+                    string cMessage = string.Format("{0};{1};{2:F1};{3}", FEGains[i], mBandNumber,lo2Frequency,FileIDs[i]);
 
                     bool withinLimits = MiscUtils.CheckLimits(mGain, FEGainsLowLmt, FEGainsHighLmt);
 

@@ -778,15 +778,10 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                 {
                     if (inputXMLReader.LocalName == "FreqBandPair")
                     {
-                        long tempLong;
-                        int tempInt = 0;
-                        double tempDbl = 0;
                         inputXMLReader.ReadStartElement();
-                        tempLong = System.Int64.Parse(inputXMLReader.ReadElementString("Frequency"));
-                        tempDbl = Convert.ToDouble(tempLong) / 1000000;
-                        FreqIndex.Add(tempDbl);
-                        tempInt = System.Int32.Parse(inputXMLReader.ReadElementString("Band"));
-                        BandIndex.Add(tempInt);
+                        long freqHz = System.Int64.Parse(inputXMLReader.ReadElementString("Frequency"));
+                        FreqIndex.Add(Convert.ToDouble(freqHz) / 1000000);
+                        BandIndex.Add(System.Int32.Parse(inputXMLReader.ReadElementString("Band")));
                         inputXMLReader.ReadEndElement();
                     }
                     else

@@ -163,13 +163,13 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
 
 
             // turn off RFIO calibration
-            Dut.WriteLatch("Source UseRfResponseCorrection", (double)0);
+            Dut.WriteLatch("Source UseRfResponseCorrection", 0);
         }
 
         protected override void UserCleanup()
         {
             Dut.WriteLatch("Receiver_UseShiftIF", 1);
-            Dut.WriteLatch("Source UseRfResponseCorrection", (double)1);
+            Dut.WriteLatch("Source UseRfResponseCorrection", 1);
             Dut.UnlockRxFrequencyBand();
             Dut.UnlockLatch("ALL");
             Dut.FEGainStateAutoMode = true;

@@ -216,9 +216,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
             var Pass = true;
             try
                 {
-                LogVerbosityEnum verbose = LogVerbosityEnum.Minimal;
-
-                LoggingUtils.WriteTextBasedOnVerbosity(verbose, String.Format("{0,10} {1,10} {2,10} {3,10} {4,10} {5,10} {6,10} {7,10} {8,10} {9,10} {10,10}",
+                LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Minimal, String.Format("{0,10} {1,10} {2,10} {3,10} {4,10} {5,10} {6,10} {7,10} {8,10} {9,10} {10,10}",
                 "Freq(MHz)", "Ampl(dBm)", "Meas (dBm)", "Err dB", "Atten Corr", "ATT1", "ATT2", "ATT3x", "ATT5", "ATT6", "Power Row"));
 
                 var headings = new List<string>();
@@ -321,9 +319,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
 
                             data.Add( data1 );
 
-                            LogVerbosityEnum verbose1 = LogVerbosityEnum.Minimal;
-
-                            LoggingUtils.WriteTextBasedOnVerbosity(verbose1, String.Format("{0,10} {1,10} {2,10} {3,10} {4,10} {5,10} {6,10} {7,10} {8,10} {9,10} {10,10}",
+                            LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Minimal, String.Format("{0,10} {1,10} {2,10} {3,10} {4,10} {5,10} {6,10} {7,10} {8,10} {9,10} {10,10}",
                             data1[0], data1[1], data1[2], data1[3], data1[4], data1[5], data1[6], data1[7], data1[8], data1[9], data1[10]));
 
                             String resultName = String.Format( "TxAlignAcc;{0}MHz;{1}dBm", mFreqIndexArray[2][i], power );

@@ -279,9 +279,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
 
             try
             {
-                LogVerbosityEnum lvl = LogVerbosityEnum.Low;
-
-                LoggingUtils.WriteTextBasedOnVerbosity(lvl, String.Format("{0,10} {1,10} {2,10} {3,10} ", "Freq(MHz)", "Setting(dBm)", "Meas(dBm)", "Err dB"));
+                LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Low, String.Format("{0,10} {1,10} {2,10} {3,10} ", "Freq(MHz)", "Setting(dBm)", "Meas(dBm)", "Err dB"));
 
                 List<string> headings = new List<string>();
                 List<List<double>> calArray = new List<List<double>>();
