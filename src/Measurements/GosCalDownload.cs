@@ -74,15 +74,15 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
 
         private List<string> GetCalInfo(string fileLocation)
         {
-            FileStream readTest = new System.IO.FileStream(fileLocation, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-            StreamReader readCsvArray = new System.IO.StreamReader(readTest);
-            string tempArray;
+            FileStream fileStream = new System.IO.FileStream(fileLocation, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+            StreamReader readCsvArray = new System.IO.StreamReader(fileStream);
+            string csvLine;
             List<string> arrayList = new List<string>();
 
             do
             {
-                tempArray = readCsvArray.ReadLine();
-                arrayList.Add(Convert.ToString(tempArray));
+                csvLine = readCsvArray.ReadLine();
+                arrayList.Add(Convert.ToString(csvLine));
 
             } while (readCsvArray.EndOfStream == false);
 
@@ -95,29 +95,29 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         /// <param name="calArrayName">Cal Array Name, or its index when numeric</param>
         private void DownloadCsvArrayToDut(string readFileLocation, string calArrayName)
         {
-            FileStream readTest = new System.IO.FileStream(readFileLocation, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-            StreamReader readCsvArray = new System.IO.StreamReader(readTest);
-            string tempArray;
+            FileStream fileStream = new System.IO.FileStream(readFileLocation, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+            StreamReader readCsvArray = new System.IO.StreamReader(fileStream);
+            string csvLine;
             List<double> arrayList = new List<double>();
-            int temp;
+            int calArrayIndex;
             bool useIndex;
 
-            if (int.TryParse(calArrayName, out temp))
+            if (int.TryParse(calArrayName, out calArrayIndex))
                 useIndex = true;
             else useIndex = false;
 
 
             do
             {
-                tempArray = readCsvArray.ReadLine();
-                arrayList.Add(Convert.ToDouble(tempArray));
+                csvLine = readCsvArray.ReadLine();
+                arrayList.Add(Convert.ToDouble(csvLine));
 
             } while (readCsvArray.EndOfStream == false);
 
             for (int i = 0; i < arrayList.Count; ++i)
             {
                 if (useIndex)
-                    this.Dut.WriteCal(temp, i, arrayList[i]);
+                    this.Dut.WriteCal(calArrayIndex, i, arrayList[i]);
                 else
                     this.Dut.WriteCal(calArrayName, i, arrayList[i]);
             }

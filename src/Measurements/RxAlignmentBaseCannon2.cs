@@ -199,8 +199,8 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
             double lo2Frequency;
             double lowlimit;
             double highlimit;
-            double mGain;
-            int mBandNumber;
+            double measuredGain;
+            int bandNumber;
 
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Normal, "FEGain(String);Band(Int);Freq(double);FileID(dobule)");
 
@@ -209,7 +209,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                 for (int j = 0; j*3+2 <= FreqPointNum; j++)
                 {
                     Dut.WriteDevice(string.Format("SERV:CAL? {0},{1}",FileIDs[i],(j*3)));
-                    mBandNumber = (int)Convert.ToDouble(Dut.ReadDevice());
+                    bandNumber = (int)Convert.ToDouble(Dut.ReadDevice());
 
                     Dut.WriteDevice(string.Format("SERV:CAL? {0},{1}",FileIDs[i],(j*3+1)));
                     
@@ -217,10 +217,10 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
 
                     Dut.WriteDevice(string.Format("SERV:CAL? {0},{1}",FileIDs[i],(j*3+2)));
                     
-                    mGain = Convert.ToDouble(Dut.ReadDevice());
+                    measuredGain = Convert.ToDouble(Dut.ReadDevice());
 
-                    lowlimit = interpolateStationCalData(mBandNumber, lo2Frequency, BandIndex, FreqIndex, LL_FE8dBm);
-                    highlimit = interpolateStationCalData(mBandNumber, lo2Frequency, BandIndex, FreqIndex, UL_FE8dBm);
+                    lowlimit = interpolateStationCalData(bandNumber, lo2Frequency, BandIndex, FreqIndex, LL_FE8dBm);
+                    highlimit = interpolateStationCalData(bandNumber, lo2Frequency, BandIndex, FreqIndex, UL_FE8dBm);
 
                     String FEGainsStr;
                     double FEGainsNum;
@@ -265,11 +265,11 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                         }
                     }
                     
-                    string cMessage = string.Format("{0};{1};{2:F1};{3}", FEGains[i], mBandNumber,lo2Frequency,FileIDs[i]);
+                    string cMessage = string.Format("{0};{1};{2:F1};{3}", FEGains[i], bandNumber,lo2Frequency,FileIDs[i]);
 
-                    bool withinLimits = MiscUtils.CheckLimits(mGain, FEGainsLowLmt, FEGainsHighLmt);
+                    bool withinLimits = MiscUtils.CheckLimits(measuredGain, FEGainsLowLmt, FEGainsHighLmt);
 
-                    this.StatusService.UpdateConditionStatus(this, cMessage, mGain, FEGainsLowLmt,
+                    this.StatusService.UpdateConditionStatus(this, cMessage, measuredGain, FEGainsLowLmt,
                                                                   FEGainsHighLmt,
                                                                     withinLimits
                                                                         ? CalTestStatusEnum.HighPass

@@ -1124,7 +1124,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
             double meas;
             double delta;
             double low_comp_delta_threshold = 4.5;
-            bool reverse_wire = false;
+            bool in_compression = false;
             int reverse_count = 5;
 
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Verbose, "Attempting to find limiting amp compression point.\n");
@@ -1144,14 +1144,14 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Verbose, condition);
                 if (delta < -0.1 || delta > 2 * step) throw new Exception("Compression test aborted due to erratic source levels. Source may need to be re-calibrated.");
                 if (delta < low_comp_delta_threshold) step = 1;
-                if (reverse_wire) reverse_count--;
+                if (in_compression) reverse_count--;
                 if (delta < .1)
                 {
-                    reverse_wire = true;
+                    in_compression = true;
                 }
                 else
                 {
-                    reverse_wire = false;
+                    in_compression = false;
                     reverse_count = 5;
                 }
             } // 20dBm is max input level of instrument

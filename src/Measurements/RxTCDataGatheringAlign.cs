@@ -408,7 +408,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         {
             string fname = "RXLoopbackTCData_" + DateTime.Now.ToString("yyyyMMddHHmm") + ".csv";
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.verbose, "Writing cal data to: " + fname);
-            StreamWriter sr = new StreamWriter(fname, false);
+            StreamWriter sw = new StreamWriter(fname, false);
 
             // get unique variables for columns
             List<List<double>> col_data = new List<List<double>>();
@@ -436,7 +436,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
             string header_band_freq = "Band,Frequency";
             for (int ii = 0; ii < col_names.Count; ii++)
                 header_band_freq = header_band_freq + "," + col_names[ii];
-            sr.WriteLine(header_band_freq);
+            sw.WriteLine(header_band_freq);
 
             string thisline;
             for (int ii = 0; ii < freq_MHz_col.Count; ii++)
@@ -445,11 +445,11 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                 for (int jj = 0; jj < col_names.Count; jj++)
                     thisline = thisline + "," + (ii < col_data[jj].Count ? col_data[jj][ii].ToString("F4") : "");
 
-                sr.WriteLine(thisline);
+                sw.WriteLine(thisline);
             }
 
-            sr.Flush();
-            sr.Close();
+            sw.Flush();
+            sw.Close();
 
         }
 

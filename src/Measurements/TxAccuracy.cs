@@ -274,30 +274,30 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                             if (Math.IEEERemainder( power, 50 ) == 0)
                                 autorange = true;
 
-                            List<Double> data1 = new List<Double>();
+                            List<Double> row = new List<Double>();
 
-                            data1.Add( mFreqIndexArray[2][i] );
-                            data1.Add( power );
+                            row.Add( mFreqIndexArray[2][i] );
+                            row.Add( power );
 
-                            Double measured1 = Math.Round( makeAnalyzerMeasurement( autorange, refMeasurement ), 3 );
+                            Double measured = Math.Round( makeAnalyzerMeasurement( autorange, refMeasurement ), 3 );
                                 if (power == -50)
                                     {
-                                    refMeas[i] = measured1 - power;
+                                    refMeas[i] = measured - power;
                                     }
-                            data1.Add( measured1 );
-                            data1.Add( Math.Round(measured1 - power - refMeas[i],3) );
-                            outputs[outputsSize].Add( data1[3] );
-                            data1.Add( attenCorrection );
+                            row.Add( measured );
+                            row.Add( Math.Round(measured - power - refMeas[i],3) );
+                            outputs[outputsSize].Add( row[3] );
+                            row.Add( attenCorrection );
                             Double attenReadAtt1 = mDut.AttenValue_dB( (int)mDut.ReadLatch( mAtt1LatchName ), M9430xAttenuator.ATT1 );
                             Double attenReadAtt2 = mDut.AttenValue_dB( (int)mDut.ReadLatch( mAtt2LatchName ), M9430xAttenuator.ATT2 );
                             if (bypass)
                                 {
                                 Double correctAtt1 = mAtt1BypassSetting[powerIndex][i];
                                 Double correctAtt2 = mAtt2BypassSetting[powerIndex][i];
-                                data1.Add( correctAtt1 - attenReadAtt1 );
-                                data1.Add( correctAtt2 - attenReadAtt2 );
-                                data1.Add( 999 );
-                                if (data1[5] != 0 || data1[6] != 0)
+                                row.Add( correctAtt1 - attenReadAtt1 );
+                                row.Add( correctAtt2 - attenReadAtt2 );
+                                row.Add( 999 );
+                                if (row[5] != 0 || row[6] != 0)
                                     {
                                     }
                                 }
@@ -305,25 +305,25 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                                 {
                                 Double correctAtt1 = mAtt1AttenSetting[powerIndex][i];
                                 Double correctAtt2 = mAtt2AttenSetting[powerIndex][i];
-                                data1.Add( correctAtt1 - attenReadAtt1 );
-                                data1.Add( correctAtt2 - attenReadAtt2 );
-                                data1.Add( mDut.AttenValue_dB( (int)mDut.ReadLatch( mAtt3xLatchName ), M9430xAttenuator.ATT3x ) );
+                                row.Add( correctAtt1 - attenReadAtt1 );
+                                row.Add( correctAtt2 - attenReadAtt2 );
+                                row.Add( mDut.AttenValue_dB( (int)mDut.ReadLatch( mAtt3xLatchName ), M9430xAttenuator.ATT3x ) );
                                 }
 
-                            data1.Add( mDut.AttenValue_dB( (int)mDut.ReadLatch( mAtt5LatchName ), M9430xAttenuator.ATT5ALCLooping ) );
-                            data1.Add( mDut.AttenValue_dB( (int)mDut.ReadLatch( mAtt6LatchName ), M9430xAttenuator.ATT6 ) );
-                            data1.Add( powerIndex );
+                            row.Add( mDut.AttenValue_dB( (int)mDut.ReadLatch( mAtt5LatchName ), M9430xAttenuator.ATT5ALCLooping ) );
+                            row.Add( mDut.AttenValue_dB( (int)mDut.ReadLatch( mAtt6LatchName ), M9430xAttenuator.ATT6 ) );
+                            row.Add( powerIndex );
 
                             refMeasurement = false;
                             autorange = false;
 
-                            data.Add( data1 );
+                            data.Add( row );
 
                             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Minimal, String.Format("{0,10} {1,10} {2,10} {3,10} {4,10} {5,10} {6,10} {7,10} {8,10} {9,10} {10,10}",
-                            data1[0], data1[1], data1[2], data1[3], data1[4], data1[5], data1[6], data1[7], data1[8], data1[9], data1[10]));
+                            row[0], row[1], row[2], row[3], row[4], row[5], row[6], row[7], row[8], row[9], row[10]));
 
                             String resultName = String.Format( "TxAlignAcc;{0}MHz;{1}dBm", mFreqIndexArray[2][i], power );
-                            double value = data1[3];
+                            double value = row[3];
                             double lowerLimit = -0.3;
                             double upperLimit = 0.3;
 

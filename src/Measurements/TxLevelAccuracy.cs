@@ -231,15 +231,15 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         {
             StreamWriter measurements = new StreamWriter(writeFileLocation);
 
-            string csvHeadings = "";
+            string line = "";
 
             int cols = 0;
             while (cols < headings.Count)
             {
-                csvHeadings = csvHeadings + headings[cols] + ",";
+                line = line + headings[cols] + ",";
                 cols++;
             }
-            measurements.WriteLine(csvHeadings);
+            measurements.WriteLine(line);
 
             // number of points per frequency step is the size of the first value array
             int numDataPoints = calArray[0].Count;
@@ -248,14 +248,14 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
             int row = 0;
             while (row < numFreqs)
             {
-                csvHeadings = "";
+                line = "";
                 cols = 0;
                 while (cols < numDataPoints)
                 {
-                    csvHeadings = csvHeadings + calArray[row][cols] + ",";
+                    line = line + calArray[row][cols] + ",";
                     cols++;
                 }
-                measurements.WriteLine(csvHeadings);
+                measurements.WriteLine(line);
                 row++;
             }
             measurements.Close();

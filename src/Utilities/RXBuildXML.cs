@@ -235,9 +235,9 @@ namespace Agilent.CalTest.M9430xCalibration.Utilities
             CalFileIDs.Add("UserFullAlign", new Dictionary<string, string>());
             CalFileIDs.Add("UserFastAlign", new Dictionary<string, string>());
             string gainstate;
-            string srqstr;
-            string sfcstr;
-            string ssvstr;
+            string userFullID;
+            string factoryID;
+            string userFastID;
 
             // Construct XML Write Settings
             XmlWriterSettings settings = new XmlWriterSettings();
@@ -251,15 +251,15 @@ namespace Agilent.CalTest.M9430xCalibration.Utilities
             {
                 string subtestname = CSVSubTests[i].ToString();
                 CalFileIDCSV.GetData(subtestname, "FE Gain State", out gainstate);
-                CalFileIDCSV.GetData(subtestname, "Factory Alignment ID", out sfcstr);
-                CalFileIDCSV.GetData(subtestname, "User Full Alignment ID", out srqstr);
-                CalFileIDCSV.GetData(subtestname, "User Fast Alignment ID", out ssvstr);
-                if (sfcstr != "0")
-                    CalFileIDs["FactoryAlign"].Add(gainstate, sfcstr);
-                if (srqstr != "0")
-                    CalFileIDs["UserFullAlign"].Add(gainstate, srqstr);
-                if (ssvstr != "0")
-                    CalFileIDs["UserFastAlign"].Add(gainstate, ssvstr);
+                CalFileIDCSV.GetData(subtestname, "Factory Alignment ID", out factoryID);
+                CalFileIDCSV.GetData(subtestname, "User Full Alignment ID", out userFullID);
+                CalFileIDCSV.GetData(subtestname, "User Fast Alignment ID", out userFastID);
+                if (factoryID != "0")
+                    CalFileIDs["FactoryAlign"].Add(gainstate, factoryID);
+                if (userFullID != "0")
+                    CalFileIDs["UserFullAlign"].Add(gainstate, userFullID);
+                if (userFastID != "0")
+                    CalFileIDs["UserFastAlign"].Add(gainstate, userFastID);
             }
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.HIGH, "Number of Factory Align Cal File IDs read: " + CalFileIDs["FactoryAlign"].Count.ToString());
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.HIGH, "Number of User Full Align Cal File IDs read: " + CalFileIDs["UserFullAlign"].Count.ToString());
