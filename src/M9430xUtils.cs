@@ -166,10 +166,10 @@ namespace Agilent.CalTest.M9430xCalibration
         public static void CSVListToXML<T>(CSVDrivingData CsvFile, XmlWriter XmlFile)
             where T : ICSVDrivingDataReadable, IXmlSerializable, new()
         {
-            List<T> bothEndsDatapointList = ReadCSVList<T>(CsvFile);
+            List<T> csvItems = ReadCSVList<T>(CsvFile);
 
             //Call the function to serialize and write the list
-            WriteXmlList(XmlFile, bothEndsDatapointList);
+            WriteXmlList(XmlFile, csvItems);
         }
 
         static public List<T> ReadCSVList<T>(CSVDrivingData CsvFile)

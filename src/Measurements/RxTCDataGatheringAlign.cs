@@ -253,8 +253,8 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                     if (reader.LocalName == "FreqBandPair")
                     {
                         reader.ReadStartElement();
-                        long freqIndex = long.Parse(reader.ReadElementString("Frequency"));
-                        double freq_MHz = Convert.ToDouble(freqIndex) / 1e6;
+                        long freqHz = long.Parse(reader.ReadElementString("Frequency"));
+                        double freq_MHz = Convert.ToDouble(freqHz) / 1e6;
                         FreqIndex.Add(freq_MHz);
                         int band = int.Parse(reader.ReadElementString("Band"));
                         BandIndex.Add(band);
