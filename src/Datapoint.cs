@@ -181,8 +181,8 @@ namespace Agilent.CalTest.M9430xCalibration
             if (!isEmptyElement)
             {
                 ReadFromXML(reader);
+                reader.ReadEndElement();
             }
-            reader.ReadEndElement();
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Agilent.CalTest.M9430xCalibration
             InitialSettings.Indent = true;
             InitialSettings.ConformanceLevel = ConformanceLevel.Document;
 
-            FileStream XmlObject = File.Open(xmlfilepath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+            using FileStream XmlObject = File.Open(xmlfilepath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
             XmlWriter WriteXml = XmlWriter.Create(XmlObject, InitialSettings);
 
             //Initialize list to pull data from CSV file
@@ -115,7 +115,7 @@ namespace Agilent.CalTest.M9430xCalibration
             List<Dictionary<string, string>> datapointList = new List<Dictionary<string, string>>();
             bool success = true;
 
-            FileStream XmlObject = File.Open(xmlfilepath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
+            using FileStream XmlObject = File.Open(xmlfilepath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
 
             XmlReaderSettings settings = new XmlReaderSettings();
 
@@ -242,7 +242,7 @@ namespace Agilent.CalTest.M9430xCalibration
             where T : IXmlSerializable
         {
 
-            FileStream XmlObject = File.Open(XmlFilePath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+            using FileStream XmlObject = File.Open(XmlFilePath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
 
             //Write the resulting XML file
             XmlWriterSettings InitialSettings = new XmlWriterSettings();
@@ -311,7 +311,7 @@ namespace Agilent.CalTest.M9430xCalibration
         public static List<T> ReadXmlList<T>(string XmlFilePath)
             where T : IXmlSerializable
         {
-            FileStream XmlObject = File.Open(XmlFilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
+            using FileStream XmlObject = File.Open(XmlFilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
             XmlReaderSettings readerSettings = new XmlReaderSettings();
             readerSettings.IgnoreWhitespace = true;
             readerSettings.ConformanceLevel = ConformanceLevel.Document;

@@ -65,7 +65,7 @@ namespace Agilent.CalTest.M9430xCalibration
         {
             writer.WriteElementString("HWBand", HWBand.ToString(CultureInfo.InvariantCulture));
             writer.WriteElementString("Freq", Freq_MHz.ToString(CultureInfo.InvariantCulture));
-            writer.WriteElementString("CalValue", CalValue.ToString("F4"));
+            writer.WriteElementString("CalValue", CalValue.ToString("F4", CultureInfo.InvariantCulture));
         }
 
         public void ReadXml(XmlReader reader)
@@ -81,7 +81,7 @@ namespace Agilent.CalTest.M9430xCalibration
 
             HWBand = Int32.Parse(reader.ReadElementString("HWBand"));
             Freq_MHz = Double.Parse(reader.ReadElementString("Freq"), CultureInfo.InvariantCulture);
-            CalValue = Double.Parse(reader.ReadElementString("CalValue"));
+            CalValue = Double.Parse(reader.ReadElementString("CalValue"), CultureInfo.InvariantCulture);
 
             reader.ReadEndElement();
         }

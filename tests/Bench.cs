@@ -57,14 +57,41 @@ namespace M9430xCalibration.Tests
             {
                 return RunAlgorithm.Program.RunOperation(operation,
                     properties.ToDictionary(property => property.Split('=')[0], property => property.Split('=')[1]),
-                    Directory,
-                    new Dictionary<string, object> { { "DUT", Dut }, { "SA", SpectrumAnalyzer }, { "PowerSensor", PowerSensor } });
+                    Directory, Submodules);
             }
             finally
             {
                 Console.SetOut(console);
                 Output = output.ToString();
             }
+        }
+
+        /// <summary>
+        /// Runs a module as the executive does, but twice between its setup and its cleanup, as a
+        /// plan that repeats a step does; returns the outcome of the second run.
+        /// </summary>
+        public PrimaryOutcome RunTwice(TmrMeasurementModule module)
+        {
+            module.Site = new ExecutiveServices(module, Directory, Submodules);
+            module.Assemble();
+            module.Setup();
+            module.Run();
+            PrimaryOutcome outcome = module.Run();
+            module.Cleanup();
+            return outcome;
+        }
+
+        /// <summary>
+        /// Fails when the file is still held open.
+        /// </summary>
+        public static void AssertClosed(string file)
+        {
+            File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+
+        private Dictionary<string, object> Submodules
+        {
+            get { return new Dictionary<string, object> { { "DUT", Dut }, { "SA", SpectrumAnalyzer }, { "PowerSensor", PowerSensor } }; }
         }
 
         public string Csv(string fileName)

@@ -83,6 +83,19 @@ namespace M9430xCalibration.Tests
             }
         }
 
+        [Fact]
+        public void RxTCDataGatheringAlignStopsAndClosesAnIndexFileWithoutItsBoardRelease()
+        {
+            using (Bench bench = new Bench())
+            {
+                File.WriteAllText(bench.Csv("B2RXAlignFreqIndex.xml"), "<FreqIndexRoot><B2OrigRelease_FreqIndex /></FreqIndexRoot>");
+                bench.Dut.BoardRevisions[137] = 3;
+
+                Assert.Equal(PrimaryOutcome.Error, bench.Run(203));
+                Bench.AssertClosed(bench.Csv("B2RXAlignFreqIndex.xml"));
+            }
+        }
+
         /// <summary>
         /// Each release element holds, for every gain state, the lists of the CSV row.
         /// </summary>

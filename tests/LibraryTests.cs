@@ -49,6 +49,21 @@ namespace M9430xCalibration.Tests
         }
 
         [Fact]
+        public void XmlReadersCloseAFileThatHoldsNoList()
+        {
+            using (Bench bench = new Bench())
+            {
+                string file = Path.Combine(bench.Directory, "other.xml");
+                File.WriteAllText(file, "<OtherRoot />");
+
+                Assert.ThrowsAny<Exception>(() => M9430xUtils.ReadGenericXMLDatapoints(file));
+                Bench.AssertClosed(file);
+                Assert.ThrowsAny<Exception>(() => M9430xUtils.ReadXmlList<RXAlignCalcTerm>(file));
+                Bench.AssertClosed(file);
+            }
+        }
+
+        [Fact]
         public void DatapointTypesRoundTripThroughXmlLists()
         {
             using (Bench bench = new Bench())
@@ -58,6 +73,8 @@ namespace M9430xCalibration.Tests
                 M9430xUtils.WriteXmlList(file, new List<RXAlignDatapoint> { new RXAlignDatapoint { Measurement = "CALIBRATE", ResultUnits = "dBm", UpperLimit = -3, LowerLimit = -7.25, FeGainState = "32*" } });
                 RXAlignDatapoint datapoint = M9430xUtils.ReadXmlList<RXAlignDatapoint>(file).Single();
                 Assert.Equal("CALIBRATE;32*;dBm;-3;-7.25", string.Join(";", datapoint.ConditionString(), datapoint.ResultUnits, datapoint.UpperLimit, datapoint.LowerLimit));
+                File.WriteAllText(file, File.ReadAllText(file).Replace("<RXAlignDatapoint>", "<RXAlignDatapoint /><RXAlignDatapoint>"));
+                Assert.Equal("CALIBRATE", M9430xUtils.ReadXmlList<RXAlignDatapoint>(file)[1].Measurement);
 
                 CultureInfo culture = CultureInfo.CurrentCulture;
                 RXAlignCalPoint point;
@@ -65,6 +82,7 @@ namespace M9430xCalibration.Tests
                 {
                     CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a decimal comma
                     M9430xUtils.WriteXmlList(file, new List<RXAlignCalPoint> { new RXAlignCalPoint(1, 4500.5, -4.123456) });
+                    CultureInfo.CurrentCulture = CultureInfo.InvariantCulture; // read where it was not written
                     point = M9430xUtils.ReadXmlList<RXAlignCalPoint>(file).Single();
                 }
                 finally

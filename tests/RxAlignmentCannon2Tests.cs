@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Agilent.TMFramework.ComponentModel;
 using Xunit;
 
@@ -40,6 +41,18 @@ namespace M9430xCalibration.Tests
 
                 Assert.Equal(PrimaryOutcome.Failed, bench.Run(204));
                 Assert.DoesNotContain("STATUS", bench.Output);
+            }
+        }
+
+        [Fact]
+        public void Alignment200JudgesNoMoreGainsAfterAnAbort()
+        {
+            using (Bench bench = new Bench())
+            {
+                StoreAlignment(bench);
+
+                Assert.Equal(PrimaryOutcome.Failed, bench.Run(204, "AbortRequested=true"));
+                Assert.Single(Regex.Matches(bench.Output, "STATUS"));
             }
         }
 

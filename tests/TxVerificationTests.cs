@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Agilent.CalTest.M9430xCalibration.Measurements;
+using Agilent.CalTest.M9430xCalibration.Utilities;
 using Agilent.TMFramework.ComponentModel;
 using Xunit;
 
@@ -20,6 +22,7 @@ namespace M9430xCalibration.Tests
                 Assert.Equal(PrimaryOutcome.Passed, bench.Run(15));
 
                 Assert.Equal(new[] { "Freq(MHz),", "1000.5,", "2400.5,", "5800.5," }, File.ReadAllLines(bench.Csv("B2TrueFrequency.csv")));
+                Bench.AssertClosed(bench.Csv("B2SetFrequency.csv"));
             }
         }
 
@@ -88,6 +91,24 @@ namespace M9430xCalibration.Tests
             }
         }
 
+        [Theory]
+        [InlineData(15, "B2TrueFrequency.csv")]
+        [InlineData(20, "B2TxPowerAcc.csv")]
+        [InlineData(26, "C2p0TxLevelAcc.csv")]
+        public void AVerificationWithNoRowToWriteFailsAndClosesItsResultFile(int operation, string resultFile)
+        {
+            using (Bench bench = new Bench())
+            {
+                File.WriteAllLines(bench.Csv("B2SetFrequency.csv"), new[] { "Key,Set Frequencies" });
+                WriteTxAccuracyArrays(bench, 184);
+                WriteRfResponse(bench);
+
+                Assert.Equal(PrimaryOutcome.Failed, operation == 26 ? bench.Run(26, "StartFreq_MHz=1200", "StopFreq_MHz=1100")
+                    : bench.Run(operation, "FullCalibration=false", "StartFreq_MHz=3000", "StopFreq_MHz=3500"));
+                Bench.AssertClosed(bench.Csv(resultFile));
+            }
+        }
+
         [Fact]
         public void TxLevelAccuracyPassesWhenEveryErrorIsInsideItsLimits()
         {
@@ -100,6 +121,7 @@ namespace M9430xCalibration.Tests
                 string[] lines = File.ReadAllLines(bench.Csv("C2p0TxLevelAcc.csv"));
                 Assert.Equal("Freq(MHz),LL,UL,-20 dBm,-30 dBm,-40 dBm,-50 dBm,-60 dBm,", lines[0]);
                 Assert.Equal("1130,-0.5,0.5,0.1,0.1,0.1,0.1,0.1,", lines[2]);
+                Bench.AssertClosed(bench.Csv("C2p0TxRfResponse.csv"));
             }
         }
 
@@ -112,6 +134,32 @@ namespace M9430xCalibration.Tests
 
                 Assert.Equal(PrimaryOutcome.Failed, RunLevelAccuracy(bench));
                 Assert.Contains("STATUS TxLevelAccuracy;1130MHz;-20dBm; Datum=0.7; UL=0.5; LL=-0.5; Failed", bench.Output);
+            }
+        }
+
+        [Theory]
+        [InlineData("1.5")]
+        [InlineData("-1.5")]
+        public void TxLevelAccuracyStepsDownByTheSizeOfAFractionalOrNegativePowerStep(string step)
+        {
+            using (Bench bench = new Bench())
+            {
+                WriteRfResponse(bench, 0.1);
+
+                Assert.Equal(PrimaryOutcome.Passed, bench.Run(26, "StartFreq_MHz=1100", "StopFreq_MHz=1100", "LowestPowerLevel_dBm=-23", "PowerStep_dB=" + step));
+                Assert.Equal("Freq(MHz),LL,UL,-20 dBm,-21.5 dBm,-23 dBm,", File.ReadAllLines(bench.Csv("C2p0TxLevelAcc.csv"))[0]);
+            }
+        }
+
+        [Fact]
+        public void TxBuildXMLAndTxLevelAccuracyRunAgainOnTheSameInstance()
+        {
+            using (Bench bench = new Bench())
+            {
+                WriteRfResponse(bench, 0.1);
+
+                Assert.Equal(PrimaryOutcome.Passed, bench.RunTwice(new TxBuildXML()));
+                Assert.Equal(PrimaryOutcome.Passed, bench.RunTwice(new TxLevelAccuracy { StartFreq_MHz = 1100, StopFreq_MHz = 1100, LowestPowerLevel_dBm = -30 }));
             }
         }
 
@@ -141,6 +189,12 @@ namespace M9430xCalibration.Tests
 
                 Assert.Equal(new List<double> { 0.5, -0.25, 1.5 }, bench.Dut.GetCalArray("Source_HD1_PORT_CORRECTION"));
                 Assert.Equal(new List<double> { 7, 8 }, bench.Dut.GetCalArray("6500"));
+
+                Bench.AssertClosed("C:/CalArrays.csv");
+
+                File.WriteAllLines("C:/6500.csv", new[] { "7", "x" });
+                Assert.Equal(PrimaryOutcome.Failed, bench.Run(50));
+                Bench.AssertClosed("C:/6500.csv");
 
                 File.Delete("C:/6500.csv");
                 Assert.Equal(PrimaryOutcome.Failed, bench.Run(50));

@@ -55,7 +55,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         public static void WriteResultToCsvFile(string writeFileLocation, List<string> headings, List<List<string>> calArray)
         {
             //Save results to a csv file:
-            StreamWriter csvFile = new StreamWriter(writeFileLocation);
+            using StreamWriter csvFile = new StreamWriter(writeFileLocation);
             int i, columnCount = calArray[0].Count; string lineWrite;
 
             lineWrite = "";
@@ -84,7 +84,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
             // Get Cal File locations            
             this.mFileLocation = ConfigurationService.WorkingDirectory + "\\csv\\";
             string setFreqFileLocation = this.mFileLocation + this.mSetFrequencyFile;
-            StreamReader setFrequencies = new StreamReader(setFreqFileLocation);
+            using StreamReader setFrequencies = new StreamReader(setFreqFileLocation);
 
             List<Dictionary<string, string>> settingData = M9430xUtils.ReadGenericCsvDatapoints(setFrequencies);
             bool success = true;

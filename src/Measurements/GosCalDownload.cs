@@ -74,7 +74,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
 
         private List<string> GetCalInfo(string fileLocation)
         {
-            FileStream fileStream = new System.IO.FileStream(fileLocation, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+            using FileStream fileStream = new System.IO.FileStream(fileLocation, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             StreamReader readCsvArray = new System.IO.StreamReader(fileStream);
             string csvLine;
             List<string> arrayList = new List<string>();
@@ -95,7 +95,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         /// <param name="calArrayName">Cal Array Name, or its index when numeric</param>
         private void DownloadCsvArrayToDut(string readFileLocation, string calArrayName)
         {
-            FileStream fileStream = new System.IO.FileStream(readFileLocation, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+            using FileStream fileStream = new System.IO.FileStream(readFileLocation, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             StreamReader readCsvArray = new System.IO.StreamReader(fileStream);
             string csvLine;
             List<double> arrayList = new List<double>();

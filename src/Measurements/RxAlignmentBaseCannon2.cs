@@ -291,6 +291,8 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                
                 IncrementProgress();
 
+                if (AbortRequested)
+                    break;
             }
             return Status;
         }

@@ -1437,7 +1437,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         {
             string fileName = "RXAlignCalData_" + DateTime.Now.ToString("yyyyMMddHHmm") + ".csv";
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Verbose, "Writing cal data to: " + fileName);
-            StreamWriter sw = new StreamWriter(fileName, false);
+            using StreamWriter sw = new StreamWriter(fileName, false);
             List<List<double>> calValues = new List<List<double>>();
             List<string> gsKeys = new List<string>();
             List<double> freqColumn = new List<double>();
@@ -1471,7 +1471,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                 line = bandColumn[frqIndex].ToString() + "," + freqColumn[frqIndex].ToString();
                 for (int gsIndex = 0; gsIndex < gsKeys.Count; gsIndex++)
                 {
-                    line += "," + calValues[gsIndex][frqIndex].ToString("F4");
+                    line += "," + (frqIndex < calValues[gsIndex].Count ? calValues[gsIndex][frqIndex].ToString("F4") : "");
                 }
                 sw.WriteLine(line);
             }

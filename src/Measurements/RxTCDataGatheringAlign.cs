@@ -233,7 +233,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         {
             bool success = true;
             
-            FileStream fs = File.Open(XmlFilePath + "B2RXAlignFreqIndex.xml", FileMode.Open, FileAccess.Read);
+            using FileStream fs = File.Open(XmlFilePath + "B2RXAlignFreqIndex.xml", FileMode.Open, FileAccess.Read);
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.IgnoreWhitespace = true;
             XmlReader reader = XmlReader.Create(fs, settings);
@@ -408,7 +408,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         {
             string fname = "RXLoopbackTCData_" + DateTime.Now.ToString("yyyyMMddHHmm") + ".csv";
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.verbose, "Writing cal data to: " + fname);
-            StreamWriter sw = new StreamWriter(fname, false);
+            using StreamWriter sw = new StreamWriter(fname, false);
 
             // get unique variables for columns
             List<List<double>> col_data = new List<List<double>>();

@@ -181,7 +181,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
 
         public static void WriteResultToCsvFile( string writeFileLocation, List<string> headings, List<List<Double>> calArray )
             {
-            var writeFile = new System.IO.StreamWriter( writeFileLocation );
+            using var writeFile = new System.IO.StreamWriter( writeFileLocation );
             string line = "";
 
             //write headings

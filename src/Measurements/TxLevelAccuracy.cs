@@ -71,24 +71,24 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         [Description("Upper Power Level in dBm if not performing full Verification")]
         public double UpperPower_dBm
         {
-            get { return mUpperPower_mdB / 1000; }
-            set { mUpperPower_mdB = (int)value * 1000; }
+            get { return mUpperPower_mdB / 1000.0; }
+            set { mUpperPower_mdB = (int)(value * 1000); }
         }
 
         [Browsable(true), Category("User Defined")]
         [Description("LowestPowerLevel in dBm if not performing full Verification")]
         public double LowestPowerLevel_dBm
         {
-            get { return mLowestPowerLevel_mdB / 1000; }
-            set { mLowestPowerLevel_mdB = (int)value * 1000; }
+            get { return mLowestPowerLevel_mdB / 1000.0; }
+            set { mLowestPowerLevel_mdB = (int)(value * 1000); }
         }
 
         [Browsable(true), Category("User Defined")]
         [Description("Power Step in dB if not performing full Verification")]
         public double PowerStep_dB
         {
-            get { return mPowerStep_mdB / 1000; }
-            set { mPowerStep_mdB = (int)value * 1000; }
+            get { return mPowerStep_mdB / 1000.0; }
+            set { mPowerStep_mdB = (int)(value * 1000); }
         }
 
         [Browsable(true), Category("User Defined")]
@@ -192,7 +192,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         {
             List<double> values = new List<double>();
 
-            StreamReader measurements = new StreamReader(File.OpenRead(readFileLocation));
+            using StreamReader measurements = new StreamReader(File.OpenRead(readFileLocation));
 
             // set up target string to include xCal Amplitude so user can change xCalPoints
             string ampHeading = xCalAmpl + " dBm";
@@ -229,7 +229,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
 
         public void WriteResultToCsvFile(string writeFileLocation, List<string> headings, List<List<double>> calArray)
         {
-            StreamWriter measurements = new StreamWriter(writeFileLocation);
+            using StreamWriter measurements = new StreamWriter(writeFileLocation);
 
             string line = "";
 
@@ -267,13 +267,13 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
             Status = PrimaryOutcome.Incomplete;
 
             // attach current working directory to file names
-            mResultFileLocation = ConfigurationService.WorkingDirectory + mResultFileLocation;
-            mXCalFileLocation = ConfigurationService.WorkingDirectory + mXCalFileLocation;
+            string resultFileLocation = ConfigurationService.WorkingDirectory + mResultFileLocation;
+            string xCalFileLocation = ConfigurationService.WorkingDirectory + mXCalFileLocation;
 
             double DefaultLoSpec = -0.3;
             double DefaultHiSpec = 0.3;
 
-            mXCalValues = ReadXCalFromCsv(mXCalFileLocation, mHiXCalPower);
+            mXCalValues = ReadXCalFromCsv(xCalFileLocation, mHiXCalPower);
 
             bool testPassed = true;
 
@@ -289,7 +289,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                 headings.Add("UL");
                 for (int i = mUpperPower_mdB; i >= mLowestPowerLevel_mdB; i -= Math.Abs(mPowerStep_mdB))
                 {
-                    headings.Add(i / 1000 + " dBm");
+                    headings.Add(i / 1000.0 + " dBm");
                 }
 
                 int pnts = 0;
@@ -303,7 +303,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                         calArray[freqstep].Add(0);
                         calArray[freqstep].Add(0);
 
-                    for (int power = mUpperPower_mdB; power >= mLowestPowerLevel_mdB; power -= mPowerStep_mdB)
+                    for (int power = mUpperPower_mdB; power >= mLowestPowerLevel_mdB; power -= Math.Abs(mPowerStep_mdB))
                     {
                         calArray[freqstep].Add(0);
                     }
@@ -321,7 +321,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                         DefaultHiSpec = 0.5;
                         DefaultLoSpec = -0.5;
                     }
-                    for (int power = mUpperPower_mdB; power >= mLowestPowerLevel_mdB && !AbortRequested; power -= mPowerStep_mdB)
+                    for (int power = mUpperPower_mdB; power >= mLowestPowerLevel_mdB && !AbortRequested; power -= Math.Abs(mPowerStep_mdB))
                     {
                         mSource.Amplitude_dBm = power / 1000.0;
                         pnts = pnts + 1;
@@ -339,7 +339,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
                         calArray[freqstep][2] = DefaultHiSpec;
                         calArray[freqstep][pnts + 2] = powererror;
 
-                        string testDetail = string.Format("TxLevelAccuracy;{0}MHz;{1}dBm", freq / 1000, power / 1000);
+                        string testDetail = string.Format("TxLevelAccuracy;{0}MHz;{1}dBm", freq / 1000, power / 1000.0);
                         bool pass;
 
                         pass = MiscUtils.CheckLimits(powererror, DefaultLoSpec, DefaultHiSpec);
@@ -354,7 +354,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
 
                 try
                 {
-                    WriteResultToCsvFile(mResultFileLocation, headings, calArray);
+                    WriteResultToCsvFile(resultFileLocation, headings, calArray);
 
                 }
                 catch

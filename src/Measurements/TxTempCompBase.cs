@@ -56,7 +56,7 @@ namespace Agilent.CalTest.M9430xCalibration.Measurements
         internal static List<double> ReadCalFrequencies(string workingDirectory)
         {
             List<double> frequencies = new List<double>();
-            StreamReader defaultCalArrays = new StreamReader(workingDirectory + "\\csv\\C2p0TxDefaultCalArrays.csv");
+            using StreamReader defaultCalArrays = new StreamReader(workingDirectory + "\\csv\\C2p0TxDefaultCalArrays.csv");
             foreach (Dictionary<string, string> point in M9430xUtils.ReadGenericCsvDatapoints(defaultCalArrays))
                 frequencies.Add(Convert.ToDouble(point["Frequency (MHz)"]));
             defaultCalArrays.Close();

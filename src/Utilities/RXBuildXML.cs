@@ -93,7 +93,7 @@ namespace Agilent.CalTest.M9430xCalibration.Utilities
             XmlWriterSettings FreqIndexXML_Settings = new XmlWriterSettings();
             FreqIndexXML_Settings.Indent = true;
             FreqIndexXML_Settings.ConformanceLevel = ConformanceLevel.Document;
-            FileStream FreqIndexXML_FileStream = File.Open(FreqIndexXML, FileMode.Create, FileAccess.Write);
+            using FileStream FreqIndexXML_FileStream = File.Open(FreqIndexXML, FileMode.Create, FileAccess.Write);
             XmlWriter FreqIndexXML_Writer = XmlWriter.Create(FreqIndexXML_FileStream, FreqIndexXML_Settings);
 
             ArrayList SubTests = FreqIndexCSV_Data.GetKeyDataList();

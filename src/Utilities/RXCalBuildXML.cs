@@ -90,7 +90,7 @@ namespace Agilent.CalTest.M9430xCalibration.Utilities
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Indent = true;
             settings.ConformanceLevel = ConformanceLevel.Document;
-            FileStream fStream = File.Open(CSVFileLoc + "B2RXCalFreqIndex.xml", FileMode.Create, FileAccess.Write);
+            using FileStream fStream = File.Open(CSVFileLoc + "B2RXCalFreqIndex.xml", FileMode.Create, FileAccess.Write);
             XmlWriter writer = XmlWriter.Create(fStream, settings);
 
             ArrayList keyList = FreqIndexCSV.GetKeyDataList();

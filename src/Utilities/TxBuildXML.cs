@@ -132,50 +132,50 @@ namespace Agilent.CalTest.M9430xCalibration.Utilities
         private void GenericCSVToXMLTest()
         {
             //B2Tx that need an XML for [ATT & TempSlope] [BAND INFO] 
-            mCSVfilename = ConfigurationService.WorkingDirectory + mCSVfilename;
-            mXMLfilename = ConfigurationService.WorkingDirectory + mXMLfilename;
-            M9430xUtils.GenericCSVListToXML(mCSVfilename, mXMLfilename, mFields);
-            List<Dictionary<string, string>> b2DefaultCalArrays = M9430xUtils.ReadGenericXMLDatapoints(mXMLfilename);
+            string csvFile = ConfigurationService.WorkingDirectory + mCSVfilename;
+            string xmlFile = ConfigurationService.WorkingDirectory + mXMLfilename;
+            M9430xUtils.GenericCSVListToXML(csvFile, xmlFile, mFields);
+            List<Dictionary<string, string>> b2DefaultCalArrays = M9430xUtils.ReadGenericXMLDatapoints(xmlFile);
 
-            mCSVfilename2 = ConfigurationService.WorkingDirectory + mCSVfilename2;
-            mXMLfilename2 = ConfigurationService.WorkingDirectory + mXMLfilename2;
-            M9430xUtils.GenericCSVListToXML(mCSVfilename2, mXMLfilename2, mFields2);
-            List<Dictionary<string, string>> b2AttenProgression = M9430xUtils.ReadGenericXMLDatapoints(mXMLfilename2);
+            csvFile = ConfigurationService.WorkingDirectory + mCSVfilename2;
+            xmlFile = ConfigurationService.WorkingDirectory + mXMLfilename2;
+            M9430xUtils.GenericCSVListToXML(csvFile, xmlFile, mFields2);
+            List<Dictionary<string, string>> b2AttenProgression = M9430xUtils.ReadGenericXMLDatapoints(xmlFile);
 
-            mCSVfilename3 = ConfigurationService.WorkingDirectory + mCSVfilename3;
-            mXMLfilename3 = ConfigurationService.WorkingDirectory + mXMLfilename3;
-            M9430xUtils.GenericCSVListToXML(mCSVfilename3, mXMLfilename3, mFields3);
-            List<Dictionary<string, string>> b2BandInfo = M9430xUtils.ReadGenericXMLDatapoints(mXMLfilename3);
+            csvFile = ConfigurationService.WorkingDirectory + mCSVfilename3;
+            xmlFile = ConfigurationService.WorkingDirectory + mXMLfilename3;
+            M9430xUtils.GenericCSVListToXML(csvFile, xmlFile, mFields3);
+            List<Dictionary<string, string>> b2BandInfo = M9430xUtils.ReadGenericXMLDatapoints(xmlFile);
 
-            mCSVfilename4 = ConfigurationService.WorkingDirectory + mCSVfilename4;
-            mXMLfilename4 = ConfigurationService.WorkingDirectory + mXMLfilename4;
-            M9430xUtils.GenericCSVListToXML(mCSVfilename4, mXMLfilename4, mFields);
-            List<Dictionary<string, string>> b2p2DefaultCalArrays = M9430xUtils.ReadGenericXMLDatapoints(mXMLfilename4);
+            csvFile = ConfigurationService.WorkingDirectory + mCSVfilename4;
+            xmlFile = ConfigurationService.WorkingDirectory + mXMLfilename4;
+            M9430xUtils.GenericCSVListToXML(csvFile, xmlFile, mFields);
+            List<Dictionary<string, string>> b2p2DefaultCalArrays = M9430xUtils.ReadGenericXMLDatapoints(xmlFile);
 
-            mCSVfilename5 = ConfigurationService.WorkingDirectory + mCSVfilename5;
-            mXMLfilename5 = ConfigurationService.WorkingDirectory + mXMLfilename5;
-            M9430xUtils.GenericCSVListToXML(mCSVfilename5, mXMLfilename5, mFields3);
-            List<Dictionary<string, string>> b2p2BandInfo = M9430xUtils.ReadGenericXMLDatapoints(mXMLfilename5);
+            csvFile = ConfigurationService.WorkingDirectory + mCSVfilename5;
+            xmlFile = ConfigurationService.WorkingDirectory + mXMLfilename5;
+            M9430xUtils.GenericCSVListToXML(csvFile, xmlFile, mFields3);
+            List<Dictionary<string, string>> b2p2BandInfo = M9430xUtils.ReadGenericXMLDatapoints(xmlFile);
 
-            mCSVfilename6 = ConfigurationService.WorkingDirectory + mCSVfilename6;
-            mXMLfilename6 = ConfigurationService.WorkingDirectory + mXMLfilename6;
-            M9430xUtils.GenericCSVListToXML(mCSVfilename6, mXMLfilename6, mFields);
-            List<Dictionary<string, string>> c2p0DefaultCalArrays = M9430xUtils.ReadGenericXMLDatapoints(mXMLfilename6);
+            csvFile = ConfigurationService.WorkingDirectory + mCSVfilename6;
+            xmlFile = ConfigurationService.WorkingDirectory + mXMLfilename6;
+            M9430xUtils.GenericCSVListToXML(csvFile, xmlFile, mFields);
+            List<Dictionary<string, string>> c2p0DefaultCalArrays = M9430xUtils.ReadGenericXMLDatapoints(xmlFile);
 
-            mCSVfilename7 = ConfigurationService.WorkingDirectory + mCSVfilename7;
-            mXMLfilename7 = ConfigurationService.WorkingDirectory + mXMLfilename7;
-            M9430xUtils.GenericCSVListToXML(mCSVfilename7, mXMLfilename7, mFields3);
-            List<Dictionary<string, string>> c2p0BandInfo = M9430xUtils.ReadGenericXMLDatapoints(mXMLfilename7);
+            csvFile = ConfigurationService.WorkingDirectory + mCSVfilename7;
+            xmlFile = ConfigurationService.WorkingDirectory + mXMLfilename7;
+            M9430xUtils.GenericCSVListToXML(csvFile, xmlFile, mFields3);
+            List<Dictionary<string, string>> c2p0BandInfo = M9430xUtils.ReadGenericXMLDatapoints(xmlFile);
 
-            mCSVfilename8 = ConfigurationService.WorkingDirectory + mCSVfilename8;
-            mXMLfilename8 = ConfigurationService.WorkingDirectory + mXMLfilename8;
-            M9430xUtils.GenericCSVListToXML(mCSVfilename8, mXMLfilename8, mFields);
-            List<Dictionary<string, string>> c2p5DefaultCalArrays = M9430xUtils.ReadGenericXMLDatapoints(mXMLfilename8);
+            csvFile = ConfigurationService.WorkingDirectory + mCSVfilename8;
+            xmlFile = ConfigurationService.WorkingDirectory + mXMLfilename8;
+            M9430xUtils.GenericCSVListToXML(csvFile, xmlFile, mFields);
+            List<Dictionary<string, string>> c2p5DefaultCalArrays = M9430xUtils.ReadGenericXMLDatapoints(xmlFile);
 
-            mCSVfilename9 = ConfigurationService.WorkingDirectory + mCSVfilename9;
-            mXMLfilename9 = ConfigurationService.WorkingDirectory + mXMLfilename9;
-            M9430xUtils.GenericCSVListToXML(mCSVfilename9, mXMLfilename9, mFields3);
-            List<Dictionary<string, string>> c2p5BandInfo = M9430xUtils.ReadGenericXMLDatapoints(mXMLfilename9);
+            csvFile = ConfigurationService.WorkingDirectory + mCSVfilename9;
+            xmlFile = ConfigurationService.WorkingDirectory + mXMLfilename9;
+            M9430xUtils.GenericCSVListToXML(csvFile, xmlFile, mFields3);
+            List<Dictionary<string, string>> c2p5BandInfo = M9430xUtils.ReadGenericXMLDatapoints(xmlFile);
 
             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.VERBOSE, "Number of Datapoints read: " + (b2AttenProgression.Count + b2DefaultCalArrays.Count + b2BandInfo.Count + b2p2DefaultCalArrays.Count + b2p2BandInfo.Count + c2p0DefaultCalArrays.Count + c2p0BandInfo.Count + c2p5DefaultCalArrays.Count + c2p5BandInfo.Count).ToString());
         }
